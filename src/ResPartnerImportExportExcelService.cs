@@ -55,11 +55,11 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
             var excelTemplateFolder = Path.Combine(webRootPath, "ExcelTemplate");
             var templateFullPath = Path.Combine(webRootPath, "ExcelTemplate", "Template_respartner_Csv.csv");
             bool isValidTemplate = true;
-            // The upload copy is written under a relative "Import" folder, resolved from the
-            // process working directory, not under the web root computed above.
-            if (!Directory.Exists("Import"))
+            // The upload copy is written under the web root's "Import" folder, where the callers
+            // delete it from.
+            if (!Directory.Exists(uploadImportPath))
             {
-                Directory.CreateDirectory("Import");
+                Directory.CreateDirectory(uploadImportPath);
             }
             if (file.Length > 0)
             {
@@ -67,7 +67,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
 
                 // Only the file name is kept, so the client cannot choose a folder; two uploads
                 // with the same name overwrite each other's copy.
-                string fullPath = Path.Combine("Import", Path.GetFileName(file.FileName));
+                string fullPath = Path.Combine(uploadImportPath, Path.GetFileName(file.FileName));
                 using (var stream = new FileStream(fullPath, FileMode.Create))
                 {
                     file.CopyTo(stream);
@@ -119,11 +119,10 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                     {
                         var phoneNumberRegex = new Regex(@"^[0-9\.\-\/\+\(\)\s]+$");
                         var errorMess = "";
-                        // Record count is the number of non-blank rows minus the header row; blank
-                        // rows in the middle are skipped by the count but the loop still walks
-                        // rows 2 upward contiguously, so a blank row shifts which rows are read
-                        // and the last data row can be missed.
-                        int totalRecords = worksheet.Rows.Where(s => !s.IsBlank).Count() - 1;
+                        // Record count is every row below the header up to the used range's last
+                        // row; a blank row in the middle is read and reported like any row missing
+                        // its required fields.
+                        int totalRecords = worksheet.UsedRange.LastRow - 1;
 
                         // Provinces are fetched once per upload with page size 9999 so the whole
                         // list comes back in one page; districts and wards are fetched per row
@@ -199,11 +198,10 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
 
                             if (newRecord.IsCompany == true)
                             {
-                                // An empty tax number for a company marks the row invalid but adds
-                                // no message to column S, so the sheet shows no reason for this
-                                // rejection.
+                                // A company must have a tax number.
                                 if (string.IsNullOrEmpty(worksheet.Range[$"E{i + 2}"].Value))
                                 {
+                                    errorMess += $"Mã số thuế không được để trống" + worksheet.Range[$"E{i + 2}"].Address + "; ";
                                     isValid = false;
                                 }
                                 else
@@ -386,12 +384,12 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
         }
         /// <summary>
         /// Returns the checked sheet, with column S filled in, saved as comma-separated text; null
-        /// when the header check failed.
+        /// when the header check failed, or the upload was empty or had another column count.
         /// </summary>
         public virtual async Task<MemoryStream> DownloadValidateExcel(Guid applicationId, string webRoot, IFormFile file, string type)
         {
             var dataResult = await ValidateExcel(applicationId, file, type);
-            if (dataResult != null)
+            if (dataResult?.Workbook != null)
             {
                 var msResult = new MemoryStream();
                 dataResult.Workbook.SaveAs(msResult, ",");
@@ -414,6 +412,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                 var responseModel = new ResPartnerResponseImportExcelModel();
                 responseModel.ResPartners = resultValidate.ListResPartnerValid;
                 responseModel.TotalRecords = resultValidate.TotalRecords;
+                responseModel.ValidTemplate = resultValidate.ValidTemplate;
                 //Remove File
                 File.Delete(Path.Combine(webRoot, "Import", Path.GetFileName(file.FileName)));
                 return responseModel;
