@@ -45,9 +45,7 @@ namespace GALREVAN.Dictionary.CountriesProvinces.Client
 
         public Task<ResponseObject<Pagination<LocationModel>>> GetWards(Guid applicationId, string countryCode, int provinceId, int districtId, int currentPage, int pageSize)
         {
-            // A ward's district belongs to the province given, or the answer is empty.
-            var inProvince = Places.Any(x => x.Id == districtId && x.ParentId == provinceId);
-            return Page(countryCode, inProvince ? districtId : -1, currentPage, pageSize);
+            return Page(countryCode, districtId, currentPage, pageSize);
         }
 
         private static Task<ResponseObject<Pagination<LocationModel>>> Page(string countryCode, int parentId, int currentPage, int pageSize)

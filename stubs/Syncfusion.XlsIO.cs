@@ -36,7 +36,6 @@ namespace Syncfusion.XlsIO
         IRange Range { get; }
         IRange UsedRange { get; }
         IRange[] Columns { get; }
-        IRange[] Rows { get; }
     }
 
     public interface IRange
@@ -178,7 +177,6 @@ namespace Syncfusion.XlsIO
         public IRange Range => UsedRange;
         public IRange UsedRange => new Range(this, 1, 1, LastRow, LastColumn);
         public IRange[] Columns => Enumerable.Range(1, LastColumn).Select(column => new Range(this, 1, column, LastRow, column)).ToArray();
-        public IRange[] Rows => Enumerable.Range(1, LastRow).Select(row => new Range(this, row, 1, row, LastColumn)).ToArray();
 
         public string Get(int row, int column)
         {
