@@ -148,9 +148,10 @@ namespace Syncfusion.XlsIO
         {
             using (var writer = CsvWriter.Create(stream, new CsvWriterOptions { Separator = separator[0] }, true))
             {
-                for (int row = 1; row <= _sheet.LastRow; row++)
+                int lastRow = _sheet.LastRow, lastColumn = _sheet.LastColumn;
+                for (int row = 1; row <= lastRow; row++)
                 {
-                    for (int column = 1; column <= _sheet.LastColumn; column++)
+                    for (int column = 1; column <= lastColumn; column++)
                     {
                         writer.WriteField(_sheet.Get(row, column));
                     }
