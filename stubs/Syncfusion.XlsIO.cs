@@ -177,7 +177,14 @@ namespace Syncfusion.XlsIO
 
         public IRange Range => UsedRange;
         public IRange UsedRange => new Range(this, 1, 1, LastRow, LastColumn);
-        public IRange[] Columns => Enumerable.Range(1, LastColumn).Select(column => new Range(this, 1, column, LastRow, column)).ToArray();
+        public IRange[] Columns
+        {
+            get
+            {
+                int lastRow = LastRow;
+                return Enumerable.Range(1, LastColumn).Select(column => new Range(this, 1, column, lastRow, column)).ToArray();
+            }
+        }
 
         public string Get(int row, int column)
         {
