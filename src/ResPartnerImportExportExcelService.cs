@@ -150,11 +150,10 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                             {
                                 var codeValue = worksheet.Range[$"A{i + 2}"].Value;
                                 var codeText = worksheet.Range[$"A{i + 2}"].Text;
-                                // Duplicate check is per type against stored partners only; two
-                                // rows with the same code inside one upload both pass and both end
-                                // up in the valid list.
+                                // Duplicate check is per type, against stored partners and the
+                                // rows of this upload already found valid.
                                 var resPartner = await _resPartnerService.FindByCodeAsync(applicationId, type, worksheet.Range[$"A{i + 2}"].Value);
-                                if (resPartner != null)
+                                if (resPartner != null || listRecordValid.Any(x => x.Code == codeValue))
                                 {
 
                                     errorMess += $"Mã đã tồn tại" + worksheet.Range[$"A{i + 2}"].Address + "; ";
@@ -207,10 +206,10 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                                 else
                                 {
                                     // The tax-number lookup is not filtered by type, so a number
-                                    // stored on any partner type blocks the row; duplicates within
-                                    // the same upload are not detected.
+                                    // stored on any partner type, or on a valid row above, blocks
+                                    // the row.
                                     var existInDb = await _resPartnerService.FindByVatAsync(applicationId, worksheet.Range[$"E{i + 2}"].Value);
-                                    if (existInDb != null)
+                                    if (existInDb != null || listRecordValid.Any(x => x.Vat == worksheet.Range[$"E{i + 2}"].Value))
                                     {
 
                                         errorMess += $"Mã số thuế đã tồn tại" + worksheet.Range[$"E{i + 2}"].Address + "; ";
@@ -227,7 +226,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                                 if (!string.IsNullOrEmpty(worksheet.Range[$"E{i + 2}"].Value))
                                 {
                                     var existInDb = await _resPartnerService.FindByVatAsync(applicationId, worksheet.Range[$"E{i + 2}"].Value);
-                                    if (existInDb != null)
+                                    if (existInDb != null || listRecordValid.Any(x => x.Vat == worksheet.Range[$"E{i + 2}"].Value))
                                     {
 
                                         errorMess += $"Mã số thuế đã tồn tại" + worksheet.Range[$"E{i + 2}"].Address + "; ";

@@ -122,7 +122,7 @@ public class ResPartnerImportExportExcelServiceTests
         var stored = await Stored("customer");
         Assert.Equal(new[] { "KH01", "KH02" }, stored.Select(x => x.Code));
         Assert.Equal("0101234567", stored[0].Vat);
-        Assert.False(File.Exists(Path.Combine(WebRoot, "Import", "upload.csv")));
+        Assert.Empty(Directory.GetFiles(Path.Combine(WebRoot, "Import")));
     }
 
     [Fact]
@@ -192,17 +192,19 @@ public class ResPartnerImportExportExcelServiceTests
     }
 
     [Fact]
-    public async Task ValidateExcel_RefusesACodeTakenWithinTheType_AndATaxNumberTakenInAnyType()
+    public async Task ValidateExcel_RefusesACodeTakenWithinTheType_AndATaxNumberTakenInAnyType_OrOnARowAbove()
     {
         await _store.SaveAsync(_app, new List<ResPartnerEntity> { new ResPartnerEntity { Code = "KH01", Type = "customer", Vat = "0101234567" } }, _user);
 
         var asCustomer = Lines(await _service.DownloadValidateExcel(_app, WebRoot, Sheet(Row("KH01,An,,0")), "customer"));
         var asSupplier = Lines(await _service.DownloadValidateExcel(_app, WebRoot, Sheet(Row("KH01,An,,0")), "supplier"));
         var sameVat = Lines(await _service.DownloadValidateExcel(_app, WebRoot, Sheet(Row("NCC1,Bình,,1,0101234567")), "supplier"));
+        var twice = Lines(await _service.DownloadValidateExcel(_app, WebRoot, Sheet(Row("KH02,An,,1,0309999999"), Row("KH02,Bình,,0"), Row("KH03,Cúc,,1,0309999999")), "customer"));
 
         Assert.Equal("Mã đã tồn tạiA2; ", ColumnS(asCustomer[1]));
         Assert.Equal("", ColumnS(asSupplier[1]));
         Assert.Equal("Mã số thuế đã tồn tạiE2; ", ColumnS(sameVat[1]));
+        Assert.Equal(new[] { "", "Mã đã tồn tạiA3; ", "Mã số thuế đã tồn tạiE4; " }, twice.Skip(1).Select(ColumnS));
     }
 
     [Fact]
