@@ -447,14 +447,14 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
         }
         /// <summary>
         /// The template is copied to a temporary file and opened from the copy, so the shared
-        /// template is never held open or changed; concurrent calls share the same temporary name.
+        /// template is never held open or changed; each call has a temporary name of its own.
         /// </summary>
         public virtual async Task<MemoryStream> DownloadTemplateExcel(Guid applicationId, RequestUser actor, string type)
         {
             var webRootPath = _environment.WebRootPath;
             var excelTemplateFolder = "ExcelTemplate";
             var templateFullPath = Path.Combine(Path.Combine(webRootPath, excelTemplateFolder), "Template_respartner_Csv.csv");
-            var tempPath = Path.Combine(webRootPath, "ExcelTemplate", "Template_respartner_Csv_virtual.csv");
+            var tempPath = Path.Combine(webRootPath, "ExcelTemplate", "Template_respartner_Csv_virtual_" + Guid.NewGuid() + ".csv");
             System.IO.File.Copy(templateFullPath, tempPath, true);
             // Normal attributes clear a read-only flag carried over by the copy, so the later
             // delete can succeed.
@@ -486,7 +486,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
             var webRootPath = _environment.WebRootPath;
             var excelTemplateFolder = "ExcelTemplate";
             var templateFullPath = Path.Combine(webRootPath, excelTemplateFolder, "Template_respartner_Csv.csv");
-            var tempPath = Path.Combine(webRootPath, excelTemplateFolder, "Template_respartner_Csv_virtual.csv");
+            var tempPath = Path.Combine(webRootPath, excelTemplateFolder, "Template_respartner_Csv_virtual_" + Guid.NewGuid() + ".csv");
             System.IO.File.Copy(templateFullPath, tempPath, true);
             System.IO.File.SetAttributes(tempPath, FileAttributes.Normal);
 
