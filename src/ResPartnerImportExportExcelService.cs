@@ -55,8 +55,8 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
             var excelTemplateFolder = Path.Combine(webRootPath, "ExcelTemplate");
             var templateFullPath = Path.Combine(webRootPath, "ExcelTemplate", "Template_respartner_Csv.csv");
             bool isValidTemplate = true;
-            // The upload copy is written under the web root's "Import" folder, where the callers
-            // delete it from.
+            // The upload copy is written under the web root's "Import" folder, under a name of
+            // its own, and removed when it is closed.
             if (!Directory.Exists(uploadImportPath))
             {
                 Directory.CreateDirectory(uploadImportPath);
@@ -65,10 +65,10 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
             {
                 var extension = Path.GetExtension(file.FileName).ToLower();
 
-                // Only the file name is kept, so the client cannot choose a folder; two uploads
-                // with the same name overwrite each other's copy.
-                string fullPath = Path.Combine(uploadImportPath, Path.GetFileName(file.FileName));
-                using (var stream = new FileStream(fullPath, FileMode.Create))
+                // Only the file name is kept, so the client cannot choose a folder; a fresh prefix
+                // keeps two uploads with the same name apart.
+                string fullPath = Path.Combine(uploadImportPath, Guid.NewGuid() + "_" + Path.GetFileName(file.FileName));
+                using (var stream = new FileStream(fullPath, FileMode.Create, FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose))
                 {
                     file.CopyTo(stream);
                     stream.Position = 0;
@@ -91,6 +91,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                     if (countColumn != totalColumn)
                     {
                         isValidTemplate = false;
+                        excelEngine.Dispose();
                         return await Task.Run(() => new ValidateImportExcelModel());
                     }
                     string[] listColumnEx = { "A", "B", "C", "D", "E", "F", "G", "H", "I", "J", "K", "L", "M", "N", "O", "P", "Q", "R", "S" };
@@ -374,6 +375,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                     }
                     // Null means the template header check failed; callers treat null as "no
                     // result".
+                    excelEngine.Dispose();
                     return null;
                 }
             }
@@ -403,6 +405,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
         public virtual async Task<ResPartnerResponseImportExcelModel> ImportExcel(Guid applicationId, IFormFile file, string webRoot, string type, RequestUser actor)
         {
             var resultValidate = await this.ValidateExcel(applicationId, file, type);
+            resultValidate?.Workbook?.Close();
             // Nothing is saved unless at least one row is valid; valid rows are saved together in
             // one call even if other rows failed.
             if (resultValidate != null && resultValidate.ListResPartnerValid.Any())
@@ -430,6 +433,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
         public virtual async Task<ResPartnerResponseImportExcelModel> GetResultValidate(Guid applicationId, IFormFile file, string type)
         {
             var resultValidate = await this.ValidateExcel(applicationId, file, type);
+            resultValidate?.Workbook?.Close();
             if (resultValidate != null)
             {
                 return new ResPartnerResponseImportExcelModel()
