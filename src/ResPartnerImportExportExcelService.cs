@@ -396,8 +396,6 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                 dataResult.Workbook.SaveAs(msResult, ",");
                 dataResult.Workbook.Close();
 
-                //Remove File
-                File.Delete(Path.Combine(webRoot, "Import", Path.GetFileName(file.FileName)));
                 return msResult;
             }
             else return null;
@@ -415,8 +413,6 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                 responseModel.ResPartners = resultValidate.ListResPartnerValid;
                 responseModel.TotalRecords = resultValidate.TotalRecords;
                 responseModel.ValidTemplate = resultValidate.ValidTemplate;
-                //Remove File
-                File.Delete(Path.Combine(webRoot, "Import", Path.GetFileName(file.FileName)));
                 return responseModel;
             }
             else
