@@ -63,8 +63,6 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
             }
             if (file.Length > 0)
             {
-                var extension = Path.GetExtension(file.FileName).ToLower();
-
                 // Only the file name is kept, so the client cannot choose a folder; a fresh prefix
                 // keeps two uploads with the same name apart.
                 string fullPath = Path.Combine(uploadImportPath, Guid.NewGuid() + "_" + Path.GetFileName(file.FileName));
@@ -78,8 +76,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                     IWorkbook workbook = excelEngine.Excel.Workbooks.Open(stream);
                     IWorksheet worksheet = workbook.Worksheets[0];
 
-                    List<string> listColumns = new List<string>();
-                    listColumns = GetListHeaderRow(templateFullPath);
+                    List<string> listColumns = GetListHeaderRow(templateFullPath);
                     int countColumn = listColumns.Count;
 
                     List<ResPartnerEntity> listRecordValid = new List<ResPartnerEntity> { };
@@ -150,7 +147,6 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                             else
                             {
                                 var codeValue = worksheet.Range[$"A{i + 2}"].Value;
-                                var codeText = worksheet.Range[$"A{i + 2}"].Text;
                                 // Duplicate check is per type, against stored partners and the
                                 // rows of this upload already found valid.
                                 var resPartner = await _resPartnerService.FindByCodeAsync(applicationId, type, worksheet.Range[$"A{i + 2}"].Value);
@@ -605,8 +601,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                 var contentFile = reader.ReadToEnd();
                 if (string.IsNullOrEmpty(contentFile))
                 {
-                    Exception ex = new Exception("FileContentIsEmpty");
-                    throw ex;
+                    throw new Exception("FileContentIsEmpty");
                 }
 
                 try
@@ -685,11 +680,11 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
         }
         private void GetCommentStyle(IRange range, IWorkbook workbook)
         {
-            var richtext = ((ITextBox?)range.Comment)?.RichText;
+            var richtext = range.Comment?.RichText;
             var font = workbook.CreateFont();
             font.FontName = "Times New Roman";
             font.Size = 12;
-            richtext.SetFont(0, (((ITextBox)range.Comment).Text.Length), font);
+            richtext.SetFont(0, range.Comment.Text.Length, font);
         }
         /// <summary>
         /// On a file that cannot be opened the engine is disposed and null is returned; callers

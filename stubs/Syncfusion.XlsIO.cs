@@ -53,14 +53,10 @@ namespace Syncfusion.XlsIO
         void AutofitColumns();
     }
 
-    public interface ITextBox
+    public interface ICommentShape
     {
         string Text { get; }
         IRichTextString RichText { get; }
-    }
-
-    public interface ICommentShape : ITextBox
-    {
         void Remove();
     }
 
