@@ -33,7 +33,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
         private readonly IWebHostEnvironment _environment;
 
         
-        private const string vietNameCountryCode = "VN";
+        private const string vietNamCountryCode = "VN";
 
         public ResPartnerImportExportExcelService(
             IResPartnerService resPartnerService,
@@ -53,7 +53,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
             var webRootPath = _environment.WebRootPath;
             var uploadImportPath = Path.Combine(webRootPath, "Import");
             var excelTemplateFolder = Path.Combine(webRootPath, "ExcelTemplate");
-            var templateFullPath = Path.Combine(webRootPath, "ExcelTemplate", "Template_respartner_Csv.csv");
+            var templateFullPath = Path.Combine(excelTemplateFolder, "Template_respartner_Csv.csv");
             bool isValidTemplate = true;
             // The upload copy is written under the web root's "Import" folder, under a name of
             // its own, and removed when it is closed.
@@ -125,7 +125,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                         // Provinces are fetched once per upload with page size 9999 so the whole
                         // list comes back in one page; districts and wards are fetched per row
                         // because they depend on the matched parent.
-                        var listProvince = await _countriesProvincesServiceClient.GetProvinces(applicationId, vietNameCountryCode, 1, 9999);
+                        var listProvince = await _countriesProvincesServiceClient.GetProvinces(applicationId, vietNamCountryCode, 1, 9999);
                         for (int i = 0; i < totalRecords; i++)
                         {
                             var isValid = true;
@@ -310,7 +310,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                                 // error of their own.
                                 if (province != null && !string.IsNullOrEmpty(districtValue))
                                 {
-                                    var listDistricts = await _countriesProvincesServiceClient.GetDistricts(applicationId, vietNameCountryCode, province.Id, 1, 9999);
+                                    var listDistricts = await _countriesProvincesServiceClient.GetDistricts(applicationId, vietNamCountryCode, province.Id, 1, 9999);
                                     var district = listDistricts.Data.Content.Where(x => Utils.RemoveVietnameseSign(x.Name.Trim().ToLower()) == Utils.RemoveVietnameseSign(districtValue.Trim().ToLower())).FirstOrDefault();
                                     if (district != null)
                                     {
@@ -327,7 +327,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
                                     if (province != null && district != null && !string.IsNullOrEmpty(wardValue))
                                     {
                                         var listWards = await _countriesProvincesServiceClient.GetWards(
-                                    applicationId, vietNameCountryCode, province.Id, district.Id, 1, 9999);
+                                    applicationId, vietNamCountryCode, province.Id, district.Id, 1, 9999);
                                         var ward = listWards.Data.Content.Where(x => Utils.RemoveVietnameseSign(x.Name.Trim().ToLower()) == Utils.RemoveVietnameseSign(wardValue.Trim().ToLower())).FirstOrDefault();
                                         if (ward != null)
                                         {
@@ -450,7 +450,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
             var webRootPath = _environment.WebRootPath;
             var excelTemplateFolder = "ExcelTemplate";
             var templateFullPath = Path.Combine(Path.Combine(webRootPath, excelTemplateFolder), "Template_respartner_Csv.csv");
-            var tempPath = Path.Combine(webRootPath, "ExcelTemplate", "Template_respartner_Csv_virtual_" + Guid.NewGuid() + ".csv");
+            var tempPath = Path.Combine(webRootPath, excelTemplateFolder, "Template_respartner_Csv_virtual_" + Guid.NewGuid() + ".csv");
             System.IO.File.Copy(templateFullPath, tempPath, true);
             // Normal attributes clear a read-only flag carried over by the copy, so the later
             // delete can succeed.
@@ -476,8 +476,8 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
         /// </summary>
         public virtual async Task<MemoryStream> ExportExcelList(Guid applicationId, ResPartnerQueryModel queryString)
         {
-            var resMG = await _resPartnerService.GetAllAsync(applicationId, queryString);
-            var dataResult = resMG.Content.ToList();
+            var pagination = await _resPartnerService.GetAllAsync(applicationId, queryString);
+            var dataResult = pagination.Content.ToList();
             var msResult = new MemoryStream();
             var webRootPath = _environment.WebRootPath;
             var excelTemplateFolder = "ExcelTemplate";
@@ -576,7 +576,7 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
 
             var pagination = await _resPartnerService.GetAllAsync(applicationId, queryModel);
             var totalPages = pagination.TotalPages;
-            var navigations = pagination.Content.ToList();
+            var resPartners = pagination.Content.ToList();
             // Page 1 is already loaded, so the loop starts at page 2; with one page or none the
             // loop does not run.
             currentPage = 2;
@@ -584,12 +584,12 @@ namespace GALREVAN.BasePartner.ImportExportExcelBusiness
             {
                 queryModel.CurrentPage = currentPage;
                 pagination = await _resPartnerService.GetAllAsync(applicationId, queryModel);
-                navigations.AddRange(pagination.Content);
+                resPartners.AddRange(pagination.Content);
                 currentPage++;
             }
 
             var filePathExportModel = PrepareFileExport(rootPath, filename);
-            await HandleExportDataToJsonFileAsync<IEnumerable<ResPartnerEntity>>(navigations, filePathExportModel);
+            await HandleExportDataToJsonFileAsync<IEnumerable<ResPartnerEntity>>(resPartners, filePathExportModel);
         }
 
         [DisableMultipleQueuedItemsFilter]
